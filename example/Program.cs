@@ -65,7 +65,7 @@ static class Program
                         break;
                 }
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is System.Collections.Generic.KeyNotFoundException)
+            catch (Exception e)
             {
                 Console.WriteLine("bad command: " + line + " (" + e.Message + ")");
             }

@@ -80,7 +80,7 @@ public static class Game
     }
 
     // A 0.3 m physics cube with a network view.
-    public static PhysGrabObject Spawn(string name, Vector3 position)
+    private static PhysGrabObject Spawn(string name, Vector3 position)
     {
         GameObject g = Box(name, position, new Vector3(0.3f, 0.3f, 0.3f));
         Rigidbody rb = g.AddComponent<Rigidbody>();

@@ -13,8 +13,7 @@ namespace ExitGames.Client.Photon
 {
     public struct SendOptions
     {
-        public bool Reliability;
-        public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
+        public static readonly SendOptions SendReliable = new SendOptions();
     }
 
     public class EventData
@@ -27,7 +26,7 @@ namespace ExitGames.Client.Photon
 
 namespace Photon.Realtime
 {
-    public enum ReceiverGroup { Others, All, MasterClient }
+    public enum ReceiverGroup { Others, MasterClient }
 
     public class RaiseEventOptions
     {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public enum TextWrappingModes { NoWrap, Normal }
+    public enum TextWrappingModes { NoWrap }
     public enum TextAlignmentOptions { Bottom }
 
     public class TMP_FontAsset : Object { }

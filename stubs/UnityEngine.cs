@@ -11,7 +11,7 @@ using N = System.Numerics;
 namespace UnityEngine
 {
     public enum FindObjectsSortMode { None }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore, Collide }
     public enum PrimitiveType { Cube }
 
 #pragma warning disable CS0660, CS0661
@@ -31,7 +31,7 @@ namespace UnityEngine
         // Takes effect at the end of the frame.
         public static void Destroy(Object o) => Frames.doomed.Add(o);
 
-        public static void DestroyImmediate(Object o)
+        internal static void DestroyImmediate(Object o)
         {
             if (o.destroyed) return;
             o.destroyed = true;
@@ -201,7 +201,6 @@ namespace UnityEngine
 
         public string ToString(string format) => "(" + string.Join(", ",
             new[] { x, y, z }.Select(f => f.ToString(format, CultureInfo.InvariantCulture))) + ")";
-        public override string ToString() => ToString("F2");
         internal N.Vector3 Numerics => new N.Vector3(x, y, z);
     }
 
