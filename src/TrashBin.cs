@@ -46,12 +46,12 @@ namespace ReppoTrashBin
             Part("Right", new Vector3(half, 0.3750f, 0f), new Vector3(Wall, Height, Inner), ref bin, Color.black, true);
 
             // Top rim
-            float rimField = Height + 0.02f;
-            rim = Part("RimFront", new Vector3(0f, rimField, half), new Vector3(1.02f, Wall, 0.07f), ref rim,
+            float rimY = Height + 0.02f;
+            rim = Part("RimFront", new Vector3(0f, rimY, half), new Vector3(1.02f, Wall, 0.07f), ref rim,
                 new Color(1f, 0.55f, 0f), false);
-            Part("RimBack", new Vector3(0f, rimField, -half), new Vector3(1.02f, Wall, 0.07f), ref rim, Color.black, false);
-            Part("RimLeft", new Vector3(-half, rimField, 0f), new Vector3(0.07f, Wall, Inner), ref rim, Color.black, false);
-            Part("RimRight", new Vector3(half, rimField, 0f), new Vector3(0.07f, Wall, Inner), ref rim, Color.black, false);
+            Part("RimBack", new Vector3(0f, rimY, -half), new Vector3(1.02f, Wall, 0.07f), ref rim, Color.black, false);
+            Part("RimLeft", new Vector3(-half, rimY, 0f), new Vector3(0.07f, Wall, Inner), ref rim, Color.black, false);
+            Part("RimRight", new Vector3(half, rimY, 0f), new Vector3(0.07f, Wall, Inner), ref rim, Color.black, false);
 
             // Label
             var lbl = new GameObject("Label");
