@@ -40,10 +40,10 @@ namespace ReppoTrashBin
             bin = Part("Bottom", new Vector3(0f, 0.03f, 0f), new Vector3(1f, 0.06f, 1f), ref bin,
                 new Color(0.13f, 0.14f, 0.16f), true);
             // Walls (front, back, left, right)
-            Part("Front", new Vector3(0f, 0.3750f, half), new Vector3(1f, Height, Wall), ref bin, Color.black, true);
-            Part("Back", new Vector3(0f, 0.3750f, -half), new Vector3(1f, Height, Wall), ref bin, Color.black, true);
-            Part("Left", new Vector3(-half, 0.3750f, 0f), new Vector3(Wall, Height, Inner), ref bin, Color.black, true);
-            Part("Right", new Vector3(half, 0.3750f, 0f), new Vector3(Wall, Height, Inner), ref bin, Color.black, true);
+            Part("Front", new Vector3(0f, Height / 2f, half), new Vector3(1f, Height, Wall), ref bin, Color.black, true);
+            Part("Back", new Vector3(0f, Height / 2f, -half), new Vector3(1f, Height, Wall), ref bin, Color.black, true);
+            Part("Left", new Vector3(-half, Height / 2f, 0f), new Vector3(Wall, Height, Inner), ref bin, Color.black, true);
+            Part("Right", new Vector3(half, Height / 2f, 0f), new Vector3(Wall, Height, Inner), ref bin, Color.black, true);
 
             // Top rim
             float rimY = Height + 0.02f;
