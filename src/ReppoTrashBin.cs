@@ -134,7 +134,7 @@ namespace ReppoTrashBin
             ButtonControl key;
             // The configured name is looked up as a keyboard control path, such as "delete". An
             // unknown name gives null or throws, and either way counts as not pressed.
-            try { key = ((InputControl)kb)[name.Trim()] as ButtonControl; }
+            try { key = kb[name.Trim()] as ButtonControl; }
             catch (Exception) { return false; }
             return key != null && key.wasPressedThisFrame;
         }
